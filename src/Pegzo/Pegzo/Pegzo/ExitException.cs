@@ -1,0 +1,11 @@
+using System;
+
+namespace solitaire
+{
+    class ExitException : ApplicationException
+    {
+        public ExitException()
+        {
+        }
+    }
+}
