@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 using PipelineObjects;
-using gui;
+using solitaire.gui;
 
 namespace solitaire {
     /// <summary>
