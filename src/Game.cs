@@ -10,7 +10,7 @@ namespace solitaire
         readonly GraphicsDeviceManager graphics;
         LoadingScreen loadingScreen;
         Loader loader;
-        EventQueue eventQueue;
+        internal EventQueue eventQueue;
         GameState gameState;
         Gui gui;
 

@@ -97,7 +97,7 @@ namespace Microsoft.Xna.Framework.Graphics
         static string printed = "";
 
         /// <summary> The text of the last frame drawn. </summary>
-        internal static string Last { get; private set; }
+        internal static string Last { get; private set; } = "";
 
         internal static void Add(string text, int x, int y, int width)
         {

@@ -36,6 +36,12 @@ namespace Particles
             particles = new ParticleVertex[settings.MaxParticles + 1];
         }
 
+        /// <summary> How many particles are alive. </summary>
+        internal int ActiveCount
+        {
+            get { return (firstFree - firstActive + particles.Length) % particles.Length; }
+        }
+
         public void AddParticle(Vector3 position, Vector3 velocity)
         {
             int nextFree = (firstFree + 1) % particles.Length;

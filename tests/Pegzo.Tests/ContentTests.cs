@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Particles;
+using solitaire;
+using solitaire.gui;
+using Xunit;
+
+namespace Pegzo.Tests
+{
+    /// <summary> The content the game loads, checked through the classes that use it. </summary>
+    public class ContentTests
+    {
+        static readonly solitaire.Game game = new solitaire.Game();
+
+        [Fact]
+        public void EveryBestSolutionReachesItsEndInMinMovesWithMaxSweep()
+        {
+            var layouts = new LayoutLibrary(game.Content);
+            Assert.Equal(8 * PuzzleConfig.numLayoutsPerBoard, layouts.NumLayouts(GameMode.puzzle));
+            Assert.Equal(3, layouts.LoadLayout(GameMode.tutorial, 0).startPositions.Count(p => p.Value));
+            foreach (GameMode mode in new[] { GameMode.tutorial, GameMode.puzzle, GameMode.expert }) {
+                for (int i = 0; i < layouts.NumLayouts(mode); i++) {
+                    Layout layout = layouts.LoadLayout(mode, i);
+                    var board = new BoardState(layout);
+                    for (int j = 0; j < layout.solutionJumpPositions.Length; j++) {
+                        Position from = layout.solutionJumpPositions[j], to = layout.solutionJumpDestinations[j];
+                        int dx = (to.x - from.x) / 2, dy = (to.y - from.y) / 2;
+                        var move = new BoardState.Move { start = from, taken = from.Offset(dx, dy), end = to };
+                        Assert.True(Math.Abs(dx) + Math.Abs(dy) == 1 && board.board[move.start] && board.board[move.taken] && !board.board[move.end],
+                            mode + " " + i + " jump " + j);
+                        board.DoMove(move);
+                    }
+                    Assert.True(board.Suceeded(), mode + " " + i);
+                    Assert.Equal(layout.info.minMoves, board.NumMoves);
+                    Assert.Equal(layout.info.maxSweep, board.BestSweepLength);
+                }
+            }
+        }
+
+        [Fact]
+        public void EveryIdThePagesAndTheCodeTranslateHasAText()
+        {
+            var translations = game.Content.Load<Dictionary<string, string>>(@"gui\en");
+            var pages = game.Content.Load<Dictionary<string, PageInfo>>(@"gui\gui");
+            var ids = new List<string> {
+                "AContinue", "ASelect", "BackB", "UndoB", "DoneB", "NumMoves", "PersonalBest", "BestPossible", "SweepLength",
+                "Rating", "Target", "Locked", "World", "Puzzle", "Peg", "Team", "ToUnlockWorldSolveX", "NeedSolvePrevious",
+                "ToUnlockPegSolveX", "ToUnlockPegGet3StarsOnX", "ToUnlockPegGet4StarsOnX", "PegUnlockedMsg", "TeamUnlockedMsg",
+                "WorldUnlockedMsg", "WellDonePerfect", "WellDoneComplete", "WellDoneIncomplete", "StartFunction", "LStickFunction",
+                "BFunction", "RStickFunction", "IfStuckUseB", "JumpWithRight", "SelectWithLeft", "JumpPegLeft", "SelectRightPeg" };
+            ids.AddRange(game.Content.Load<PipelineObjects.SpriteSheet>(@"models\boards\list").orderedNames);
+            ids.AddRange(game.Content.Load<PipelineObjects.SpriteSheet>(@"models\pegs\list").orderedNames);
+            foreach (PageInfo page in pages.Values) {
+                if (page.type == PageType.menu || page.type == PageType.logo || page.type == PageType.optionsEditor)
+                    ids.AddRange(page.links);
+                if (page.type == PageType.optionsEditor)
+                    ids.Add(page.id);
+                if (page.message != "")
+                    ids.Add(page.message);
+            }
+            Assert.Empty(ids.Where(id => !translations.ContainsKey(id)));
+        }
+
+        [Fact]
+        public void ParticlesLiveForTheirSettingsDuration()
+        {
+            game.Tick();
+            var particles = new ParticleSystem(game.GraphicsDevice, game.Content, @"particles\peg-appear");
+            var halfSecond = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.5), TimeSpan.Zero);
+            particles.AddParticle(Vector3.Zero, Vector3.Zero);
+            particles.AddParticle(Vector3.Zero, Vector3.Zero);
+            particles.Update(halfSecond);
+            particles.AddParticle(Vector3.Zero, Vector3.Zero);
+            Assert.Equal(3, particles.ActiveCount);
+            particles.Update(halfSecond);
+            Assert.Equal(1, particles.ActiveCount);
+            particles.Update(halfSecond);
+            Assert.Equal(0, particles.ActiveCount);
+
+            for (int i = 0; i < 1000; i++)
+                particles.AddParticle(Vector3.Zero, Vector3.Zero);
+            Assert.Equal(300, particles.ActiveCount);
+        }
+    }
+}
