@@ -1,16 +1,13 @@
 // Stand-in for XNA Framework 3.1: effects. An effect answers for any parameter or technique name;
-// parameters keep the value they are given, passes draw nothing.
+// parameters accept any value, passes draw nothing.
 using System.Collections.Generic;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
     public class EffectParameter
     {
-        public object Value { get; private set; }
-
         public void SetValue(object value)
         {
-            Value = value;
         }
     }
 

@@ -27,7 +27,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public class SpriteFont
     {
         [JsonProperty] public int LineSpacing { get; private set; }
-        [JsonProperty("characterWidth")] int characterWidth;
+        [JsonProperty("characterWidth")] int characterWidth { get; set; }
 
         public float Spacing { get; set; }
 

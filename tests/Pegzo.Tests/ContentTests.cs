@@ -15,22 +15,31 @@ namespace Pegzo.Tests
         static readonly solitaire.Game game = new solitaire.Game();
 
         [Fact]
-        public void EveryBestSolutionReachesItsEndInMinMovesWithMaxSweep()
+        public void AutoSolveReachesEveryEndInMinMovesWithMaxSweep()
         {
             var layouts = new LayoutLibrary(game.Content);
+            var second = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1), TimeSpan.Zero);
             Assert.Equal(8 * PuzzleConfig.numLayoutsPerBoard, layouts.NumLayouts(GameMode.puzzle));
             Assert.Equal(3, layouts.LoadLayout(GameMode.tutorial, 0).startPositions.Count(p => p.Value));
             foreach (GameMode mode in new[] { GameMode.tutorial, GameMode.puzzle, GameMode.expert }) {
                 for (int i = 0; i < layouts.NumLayouts(mode); i++) {
                     Layout layout = layouts.LoadLayout(mode, i);
                     var board = new BoardState(layout);
-                    for (int j = 0; j < layout.solutionJumpPositions.Length; j++) {
-                        Position from = layout.solutionJumpPositions[j], to = layout.solutionJumpDestinations[j];
-                        int dx = (to.x - from.x) / 2, dy = (to.y - from.y) / 2;
-                        var move = new BoardState.Move { start = from, taken = from.Offset(dx, dy), end = to };
-                        Assert.True(Math.Abs(dx) + Math.Abs(dy) == 1 && board.board[move.start] && board.board[move.taken] && !board.board[move.end],
-                            mode + " " + i + " jump " + j);
-                        board.DoMove(move);
+                    var solver = new LayoutSolver(layout, board, false);
+                    var events = new EventQueue();
+                    // The solver's events, handled as GameState handles them.
+                    for (int frame = 0; frame < 1000 && board.CanMove(); frame++) {
+                        solver.Update(second, events);
+                        while (events.HasEvents()) {
+                            Event e = events.PopEvent();
+                            var md = GameState.moveDirections.Single(d => d.dir == e.flag);
+                            if (e.function == Func.cursor) {
+                                board.MoveSelection(md.dx, md.dy);
+                            } else {
+                                Assert.True(board.IsValidMove(md.dx, md.dy), mode + " " + i);
+                                board.DoMove(board.CreateMove(md.dx, md.dy));
+                            }
+                        }
                     }
                     Assert.True(board.Suceeded(), mode + " " + i);
                     Assert.Equal(layout.info.minMoves, board.NumMoves);
