@@ -1,7 +1,5 @@
 // Stand-in for XNA Framework 3.1: effects. An effect answers for any parameter or technique name;
 // parameters accept any value, passes draw nothing.
-using System.Collections.Generic;
-
 namespace Microsoft.Xna.Framework.Graphics
 {
     public class EffectParameter
@@ -11,21 +9,12 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    public class EffectParameterCollection
+    /// <summary> Answers for any name. </summary>
+    public class EffectCollection<T> where T : new()
     {
-        readonly Dictionary<string, EffectParameter> parameters = new Dictionary<string, EffectParameter>();
-
-        public EffectParameter this[string name]
+        public T this[string name]
         {
-            get
-            {
-                EffectParameter parameter;
-                if (!parameters.TryGetValue(name, out parameter)) {
-                    parameter = new EffectParameter();
-                    parameters.Add(name, parameter);
-                }
-                return parameter;
-            }
+            get { return new T(); }
         }
     }
 
@@ -44,42 +33,24 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         public EffectPass[] Passes { get; private set; }
 
-        internal EffectTechnique()
+        public EffectTechnique()
         {
             Passes = new EffectPass[] { new EffectPass() };
-        }
-    }
-
-    public class EffectTechniqueCollection
-    {
-        readonly Dictionary<string, EffectTechnique> techniques = new Dictionary<string, EffectTechnique>();
-
-        public EffectTechnique this[string name]
-        {
-            get
-            {
-                EffectTechnique technique;
-                if (!techniques.TryGetValue(name, out technique)) {
-                    technique = new EffectTechnique();
-                    techniques.Add(name, technique);
-                }
-                return technique;
-            }
         }
     }
 
     public class Effect
     {
         public GraphicsDevice GraphicsDevice { get; private set; }
-        public EffectParameterCollection Parameters { get; private set; }
-        public EffectTechniqueCollection Techniques { get; private set; }
+        public EffectCollection<EffectParameter> Parameters { get; private set; }
+        public EffectCollection<EffectTechnique> Techniques { get; private set; }
         public EffectTechnique CurrentTechnique { get; set; }
 
         internal Effect(GraphicsDevice graphicsDevice)
         {
             GraphicsDevice = graphicsDevice;
-            Parameters = new EffectParameterCollection();
-            Techniques = new EffectTechniqueCollection();
+            Parameters = new EffectCollection<EffectParameter>();
+            Techniques = new EffectCollection<EffectTechnique>();
             CurrentTechnique = Techniques[""];
         }
 
