@@ -101,7 +101,7 @@ namespace solitaire
         {
             if (currentClip != null) {
                 progress = Math.Max(0, Math.Min(progress, 1));
-                TimeSpan time = new TimeSpan((long)(progress * currentClip.duration.Ticks));
+                TimeSpan time = new TimeSpan((long)(progress * (currentClip.duration.Ticks - 1)));
                 Update(time, false, rootTransform);
             }
         }

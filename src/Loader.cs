@@ -145,7 +145,7 @@ namespace solitaire {
         private Camera adjustCameraFov(Camera c) {
             int modelHorzPixels = 1280;
             int deviceHorzPixels = gd.PresentationParameters.BackBufferWidth;
-            double pixelDistance = modelHorzPixels / (2 * Math.Tan((c.fovDegrees / 2)));
+            double pixelDistance = modelHorzPixels / (2 * Math.Tan(c.fovDegrees * Math.PI / 360));
             float newHorzFov = (float) (c.fovDegrees * Math.Atan((deviceHorzPixels / 2)/pixelDistance)
                             / Math.Atan(modelHorzPixels / 2 / pixelDistance));
             Camera adjusted = c;

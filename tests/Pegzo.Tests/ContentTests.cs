@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Particles;
 using solitaire;
 using solitaire.gui;
@@ -91,6 +92,18 @@ namespace Pegzo.Tests
             for (int i = 0; i < 1000; i++)
                 particles.AddParticle(Vector3.Zero, Vector3.Zero);
             Assert.Equal(300, particles.ActiveCount);
+        }
+
+        [Fact]
+        public void ModelsStartTheirAnimationsWithOrWithoutAnAnimator()
+        {
+            // The sky is a plain model: it has no clip to start.
+            GameModel sky = GameModel.Create(game.Content.Load<Model>(@"models\boards\sky"));
+            Assert.False(sky.StartAnimation("idle"));
+
+            GameModel peg = GameModel.Create(game.Content.Load<Model>(@"models\pegs\animations\peg"));
+            Assert.True(peg.StartAnimation("idle"));
+            peg.SetAnimationProgress(1);
         }
     }
 }

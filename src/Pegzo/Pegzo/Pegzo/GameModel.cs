@@ -240,7 +240,7 @@ namespace solitaire
         public AnimationClip GetAnimationClip(string name)
         {
             AnimationClip clip = null;
-            animator.animations.TryGetValue(name, out clip);
+            if (animator != null) animator.animations.TryGetValue(name, out clip);
             return clip;
         }
         public bool StartAnimation(AnimationClip clip, AnimationPlayer.Callback callback)
@@ -250,7 +250,7 @@ namespace solitaire
                 animator.StartClip(clip, callback);
                 animator.Update(TimeSpan.Zero, true, this.worldPos);
             }
-            else
+            else if (callback != null)
             {
                 callback();
             }
