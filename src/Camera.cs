@@ -121,9 +121,9 @@ namespace solitaire
             {
                 int A = random.Next(start, end);
                 int B = random.Next(start, end);
-                string smelly = guiCamSequence[A];
+                string tmp = guiCamSequence[A];
                 guiCamSequence[A] = guiCamSequence[B];
-                guiCamSequence[B] = smelly;
+                guiCamSequence[B] = tmp;
             }
         }
         public void StartAnimSequence(string[] animList, Action callback)

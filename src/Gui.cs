@@ -119,13 +119,13 @@ namespace solitaire
         /// </summary>
         bool handleStorageDisconnected()
         {
-            const int ms = 60;
+            const int pollPeriodFrames = 60;
             Event e = new Event(activeControllers[0]);
 
             if (gameState.Progress != null
                 && !gameState.Progress.IsSaving
                 && !gameState.options.IsSaving) {
-                if (++storagePollFrame > ms) {
+                if (++storagePollFrame > pollPeriodFrames) {
                     storagePollFrame = 0;
                     bool connected = (gameState.Progress.IsConnected && gameState.options.IsConnected);
                     if (!connected) {

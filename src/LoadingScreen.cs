@@ -29,8 +29,8 @@ namespace solitaire
             pageTex = content.Load<Texture2D>(@"gui\sprites\loading-screen");
             barTex = new Texture2D(gd, 1, 1);
 
-            uint[] black = { uint.MaxValue };
-            barTex.SetData(black);
+            uint[] white = { uint.MaxValue };
+            barTex.SetData(white);
 
             PresentationParameters pp = gd.PresentationParameters;
             screenRect = new Rectangle(0, 0, pp.BackBufferWidth, pp.BackBufferHeight);

@@ -983,9 +983,9 @@ namespace solitaire
                     if (y + frame.Height > screenRect.Top)
                     {
                         sf.AlignSprite(square, HAlignment.centre, VAlignment.top, centreX, y, Color.White);
-                        const int slopX = 2;
+                        const int slopY = 2;
                         Color colour = gameState.Progress.IsPegUnlocked(p) ? Color.White : lockedColour;
-                        sb.Draw(pegThumbnails.Texture, new Vector2(centreX - frame.Width / 2, y + slopX), frame, colour);
+                        sb.Draw(pegThumbnails.Texture, new Vector2(centreX - frame.Width / 2, y + slopY), frame, colour);
                     }
                     p++;
                     y += lineHeight + square.Height;
