@@ -279,7 +279,7 @@ namespace solitaire
                 int unlockWorld = currentConfig.extraUnlock;
                 if (unlockWorld != 0 && !progress.GetStats(currentConfig.mode, unlockWorld).unlocked) {
                     progress.Unlock(currentConfig.mode, unlockWorld);
-                    worldToAnnounce = unlockWorld / 8;
+                    worldToAnnounce = unlockWorld / PuzzleConfig.numLayoutsPerBoard;
                 }
                 pegToAnnounce = progress.NewPegUnlock(currentConfig.mode, currentConfig.layoutIndex, boardState.NumMoves, boardState.BestSweepLength);
                 announceCompletion = progress.WillCompleteGamePhase(currentConfig.mode, currentConfig.layoutIndex, boardState.NumMoves, boardState.BestSweepLength);

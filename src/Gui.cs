@@ -59,7 +59,7 @@ namespace solitaire
             pages["PegMenu"].links.AddRange(loader.pegThumbs.orderedNames);
             pages["WorldMenu"].links.AddRange(loader.boardThumbs.orderedNames);
             PageInfo puzzleMenu = pages["PuzzleMenu"];
-            for (int i = 0; i < 8; i++) {
+            for (int i = 0; i < PuzzleConfig.numLayoutsPerBoard; i++) {
                 puzzleMenu.links.Add(i.ToString());
             }
 
@@ -288,7 +288,7 @@ namespace solitaire
             int[] vols = gameState.options.VolumesDb;
             int i = p.currentItem;
             if (flag == Flag.left) {
-                if (vols[i] > -30) {
+                if (vols[i] > AudioManager.minVolumeDb) {
                     vols[i] -= 3;
                     sounds.SetVolumes(gameState.options);
                     sounds.GuiCursor();

@@ -42,11 +42,11 @@ namespace solitaire
 
             var soloLayoutInfo = new LayoutInfo(0xBBEEEFBAL, 0, 0.0, 0, 0, LayoutType.normal, new long[] { 0xBBEEEFBAL });
             var soloLayout = new Layout(soloLayoutInfo, englishPositions(soloLayoutInfo.key), englishPositions(soloLayoutInfo.endKey));
-            layoutSets.Add(1, new List<Layout>() { soloLayout });
+            layoutSets.Add((int) GameMode.attract, new List<Layout>() { soloLayout });
 
             var soloLayoutInfo1 = new LayoutInfo(0, 0x00010000L, 0.0, 0, 0, LayoutType.normal, new long[] { 0x00010000L });
             var soloLayout1 = new Layout(soloLayoutInfo1, englishPositions(soloLayoutInfo1.key), englishPositions(soloLayoutInfo1.endKey));
-            layoutSets.Add(0, new List<Layout>() { soloLayout1 });
+            layoutSets.Add((int) GameMode.none, new List<Layout>() { soloLayout1 });
         }
 
 

@@ -203,8 +203,8 @@ namespace solitaire
             puzzleLabels = new string[loader.layouts.NumLayouts(GameMode.puzzle)];
             for (int i = 0; i < puzzleLabels.Length; i++)
             {
-                int world = i / 8;
-                puzzleLabels[i] = translate(boardThumbnails.orderedNames[world]) + " " + ((i % 8) + 1).ToString();
+                int world = i / PuzzleConfig.numLayoutsPerBoard;
+                puzzleLabels[i] = translate(boardThumbnails.orderedNames[world]) + " " + ((i % PuzzleConfig.numLayoutsPerBoard) + 1).ToString();
             }
             for (int i = 0; i < maxMenuVariants; i++)
                 menuVariants[i] = String.Format("menu-{0}", Math.Max(2, i));
@@ -510,9 +510,9 @@ namespace solitaire
             // Worst regular rating in section
             int worstStar = 4;
             int bestStar = 0;
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < PuzzleConfig.numLayoutsPerBoard; i++)
             {
-                int layoutIndex = i + sectionIndex * 8;
+                int layoutIndex = i + sectionIndex * PuzzleConfig.numLayoutsPerBoard;
                 gameState.layouts.LoadLayout(mode, layoutIndex);
                 int starRating = gameState.Progress.GetStarRating(layoutIndex);
                 if (starRating < worstStar)
@@ -631,14 +631,14 @@ namespace solitaire
                 li.unlocked = unlockedFunc(li.index);
                 if (li.index == currentItem)
                 {
-                    li.rect = new Rectangle(x + 11, top + 9, 116, 116);
+                    li.rect = new Rectangle(x + thumbOffsetX, top + thumbOffsetY, 116, 116);
                     drawThumbFunc(li);
                     if (!li.unlocked)
                         sf.AlignSprite("padlock-large", HAlignment.left, VAlignment.top, x, top, Color.White);
                 }
                 else
                 {
-                    li.rect = new Rectangle(x + 11, top + 9, 62, 62);
+                    li.rect = new Rectangle(x + thumbOffsetX, top + thumbOffsetY, 62, 62);
                     drawThumbFunc(li);
                     if (!li.unlocked)
                         sf.AlignSprite("padlock", HAlignment.left, VAlignment.top, x, top, Color.White);
@@ -692,7 +692,7 @@ namespace solitaire
         string worldUnlockCondition(string msgId, int lockedWorldIndex)
         {
             int prevWorld = lockedWorldIndex - 1;
-            int layoutIndex = prevWorld * 8 + 3;
+            int layoutIndex = prevWorld * PuzzleConfig.numLayoutsPerBoard + 3;
             return format(translate(msgId), puzzleLabels[layoutIndex]);
         }
 
@@ -735,7 +735,7 @@ namespace solitaire
             int layoutIndex = li.gameConfig.LayoutIndexForMenu(li.index);
             int starRating = li.unlocked ? li.gameState.Progress.GetStarRating(layoutIndex) : -1;
             drawSmallStars(starRating, li.rect);
-            int num = (layoutIndex % 8) + 1;
+            int num = (layoutIndex % PuzzleConfig.numLayoutsPerBoard) + 1;
             sf.AlignStringBordered(format(num), listIndexFont, highlightTextColour, HAlignment.right, VAlignment.top, li.rect.Right, li.rect.Top + thumbOffsetY - 3);
         }
 
@@ -744,8 +744,8 @@ namespace solitaire
             int layoutIndex = li.gameConfig.LayoutIndexForMenu(li.index);
             HAlignment halign = HAlignment.left;
             sf.AlignStringBordered(translate("Puzzle"), listTitleFont, highlightTextColour, halign, VAlignment.top, li.rect);
-            puzzleInfo[0] = translate(boardThumbnails.orderedNames[layoutIndex / 8]);
-            puzzleInfo[1] = format((layoutIndex % 8) + 1);
+            puzzleInfo[0] = translate(boardThumbnails.orderedNames[layoutIndex / PuzzleConfig.numLayoutsPerBoard]);
+            puzzleInfo[1] = format((layoutIndex % PuzzleConfig.numLayoutsPerBoard) + 1);
             sf.AlignStringBordered(puzzleLabels[layoutIndex], listBodyFont, highlightTextColour, halign, VAlignment.middle, listJiggleOffset(li.rect));
             int starRating = li.unlocked ? li.gameState.Progress.GetStarRating(layoutIndex) : -1;
             drawStars(starRating, li.rect.X, li.rect.Bottom);
@@ -787,7 +787,7 @@ namespace solitaire
             {
                 int layoutIndex = PlayerProgress.LayoutForPeg(li.index);
                 int starsNeeded = PlayerProgress.StarsNeededToUnlock(li.index);
-                int worldIndex = layoutIndex / 8;
+                int worldIndex = layoutIndex / PuzzleConfig.numLayoutsPerBoard;
                 string worldName = translate(boardThumbnails.orderedNames[worldIndex]);
                 string id = (starsNeeded == 3) ? "ToUnlockPegGet3StarsOnX" : "ToUnlockPegGet4StarsOnX";
                 msg = format(translate(id), puzzleLabels[layoutIndex]);
@@ -967,7 +967,7 @@ namespace solitaire
                     }
                     l++;
                 }
-                else if (w == l / 8)
+                else if (w == l / PuzzleConfig.numLayoutsPerBoard)
                 {
                     // Worlds
                     y += lineHeight;
@@ -976,7 +976,7 @@ namespace solitaire
                     w++;
                     y += lineHeight * 2;
                 }
-                else if (p == l * 4 / 8)
+                else if (p == l * 4 / PuzzleConfig.numLayoutsPerBoard)
                 {
                     // Pegs
                     Rectangle frame = pegThumbnails.SourceRectangle(p % pegThumbnails.orderedNames.Length);

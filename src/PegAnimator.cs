@@ -36,9 +36,9 @@ namespace solitaire
             this.appearParticles = appearParticles;
             this.disappearParticles = disappearParticles;
             this.winParticles = winParticles;
-            modelsForIteration = new GameModel[33];
+            modelsForIteration = new GameModel[Loader.maxHoles];
             deadHoles = new Stack<GameModel>(holes);
-            deadPegs = new Stack<GameModel>(32);
+            deadPegs = new Stack<GameModel>(Loader.maxPegs);
         }
 
         public void Arrange(BoardState boardState, List<int> pegIndexes, Loader loader)
@@ -52,7 +52,7 @@ namespace solitaire
             dyingPegs.Clear();
             busyPegs.Clear();
             deadPegs.Clear();
-            for (int pegIdx = 0; pegIdx < 32; pegIdx++) {
+            for (int pegIdx = 0; pegIdx < Loader.maxPegs; pegIdx++) {
                 deadPegs.Push(loader.PegPool(pegIndexes[pegIdx%pegIndexes.Count])[pegIdx]);
             }
             var idleClip = deadPegs.Peek().GetAnimationClip("idle");
