@@ -76,8 +76,8 @@ namespace solitaire
             float percent = enumerator.Current;
             bool isMainPage = (percent > 0.25f) || (skippedFirst && percent > 0.10f);
             Color background = topLeftPixelColour(isMainPage ? pageTex : logoTex);
-            Color BARYELLOW = new Color((byte)204, (byte)255, (byte)1);
-            Color BARGREEN = new Color((byte)80, (byte)134, (byte)26);
+            Color BARYELLOW = new Color(204, 255, 1);
+            Color BARGREEN = new Color(80, 134, 26);
             const int BARBOXEXPAND = 2;
 
             sb.GraphicsDevice.Clear(background);

@@ -193,7 +193,7 @@ namespace solitaire
             screenRect = new Rectangle(0, 0, pp.BackBufferWidth, pp.BackBufferHeight);
 
             centre = new Point(screenRect.Width / 2, screenRect.Height / 2);
-            bool widescreen = (float)screenRect.Width / (float)screenRect.Height > 1.5;
+            bool widescreen = (float)screenRect.Width / screenRect.Height > 1.5;
             int width = (widescreen ? 1280 : 1024) * 80 / 100;
             int height = Math.Min(720, 768) * 80 / 100;
             guiRect = new Rectangle(centre.X - width / 2, centre.Y - height / 2, width, height);
@@ -435,7 +435,6 @@ namespace solitaire
                 {
                     // Stamps
                     BoardState board = gameState.boardState;
-                    PlayerStats stats = gameState.Stats;
                     LayoutInfo info = gameState.layout.info;
                     for (int n = 0; n < 2; n++)
                     {
@@ -480,7 +479,6 @@ namespace solitaire
             Rectangle dotRect = sf.SourceRect("dot");
             int vItemSpace = menuRect.Height / 5;
             int n = 0;
-            int count = items.Count;
 
             const int xOffset = 250;
             int x = centre.X;
@@ -713,7 +711,6 @@ namespace solitaire
                 pegRect = sf.SourceRect("peg-16px");
             }
 
-            int layoutIndex = li.gameConfig.LayoutIndexForMenu(li.index);
             var pegColour = li.unlocked ? Color.White : lockedColour;
             Layout layout = li.gameState.layouts.LoadLayout(li.gameConfig.mode, li.gameConfig.LayoutIndexForMenu(li.index));
             sf.AlignSprite(thumbFrame, HAlignment.centre, VAlignment.middle, li.rect, pegColour);
@@ -787,8 +784,6 @@ namespace solitaire
             {
                 int layoutIndex = PlayerProgress.LayoutForPeg(li.index);
                 int starsNeeded = PlayerProgress.StarsNeededToUnlock(li.index);
-                int worldIndex = layoutIndex / PuzzleConfig.numLayoutsPerBoard;
-                string worldName = translate(boardThumbnails.orderedNames[worldIndex]);
                 string id = (starsNeeded == 3) ? "ToUnlockPegGet3StarsOnX" : "ToUnlockPegGet4StarsOnX";
                 msg = format(translate(id), puzzleLabels[layoutIndex]);
                 sf.FlowStringBordered(msg, messageFont, messageTextColour, HAlignment.centre, VAlignment.top, li.rect);

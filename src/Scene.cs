@@ -104,7 +104,6 @@ namespace solitaire
             updateGrid();
 
             /* Create the cameras */
-            var aspectRatio = (float)gd.Viewport.Width / (float)gd.Viewport.Height;
             this.camera = this.mainCam = sharedCamera;
             this.reflectedCamera = new ReflectedCamera(this.camera);
             
